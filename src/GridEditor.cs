@@ -414,9 +414,11 @@ public class GridEditor : MonoBehaviour
         int input;
         if (int.TryParse(beatSubdivDisplay.text, out input) && input > 0)
         {
-            // Unlike beat count, the grid is rebuilt even when the value is unchanged.
-            beatSubdiv = input;
-            ReinitWholeGrid();
+            if (beatSubdiv != input)
+            {
+                beatSubdiv = input;
+                ReinitWholeGrid();
+            }
         }
         beatSubdivDisplay.SetTextWithoutNotify(beatSubdiv.ToString());
     }
