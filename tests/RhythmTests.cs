@@ -29,6 +29,7 @@ public class RhythmTests : SceneTest
         Assert.Equal(Beats(0, 6, 16, 22), Notes(0));
         Assert.Equal(new[] { 0, 6, 16, 22 }, Lit(host.scene.tracks[0]));
         Assert.True(host.scene.tracks[0].pattern.duration == (fract) 8);
+        Assert.Equal(4, Run("frames 230").Split("sound: kick").Length - 1);
 
         Run("subdiv 3");
         Assert.Equal(Beats(0, 16), Notes(0));
