@@ -7,9 +7,8 @@ using UnityEngine.UI;
 public class Scene
 {
     public const float FRAME_TIME = 1f / 60f;
-    public static readonly string[] TRACK_NAMES = { "kick", "snare", "hat" };
+    private static readonly string[] TRACK_NAMES = { "kick", "snare", "hat" };
 
-    public readonly GameObject grid;
     public readonly MusicManager musicManager;
     public readonly GridEditor gridEditor;
     public readonly GridTrack[] tracks = new GridTrack[TRACK_NAMES.Length];
@@ -27,7 +26,7 @@ public class Scene
             musicManager.m_audioSources[channel] = NewObject("Channel " + channel, music).AddComponent<AudioSource>();
         }
 
-        grid = new GameObject("Grid");
+        GameObject grid = new GameObject("Grid");
         grid.AddComponent<LineRenderer>();
         gridEditor = grid.AddComponent<GridEditor>();
         gridEditor.musicManager = musicManager;
