@@ -529,7 +529,7 @@ public class GridEditor : MonoBehaviour
 
             // A point is active if any groove that still has weight has it active; its value is
             // the weighted blend.
-            bool value2 =
+            bool pointActive =
                 horizontalInterpolationWeightsInherited.x > 0 && interpolatedPointActive.Item1 ||
                 horizontalInterpolationWeightsInherited.y > 0 && interpolatedPointActive.Item2 ||
                 verticalInterpolationWeightsInherited.x > 0 && invertedInterpolatedPointActive.Item1 ||
@@ -538,12 +538,12 @@ public class GridEditor : MonoBehaviour
             // Setting the fields directly avoids the IsActive setter, which would leave
             // interpolate mode and add or remove keys one at a time.
             SetInterpolateMode(true);
-            if (gridHandle.isActive != value2)
+            if (gridHandle.isActive != pointActive)
             {
-                gridHandle.isActive = value2;
+                gridHandle.isActive = pointActive;
                 gridHandle.UpdateVisual();
             }
-            if (value2)
+            if (pointActive)
             {
                 GridCurve.AddKey(new Keyframe(time, value));
             }

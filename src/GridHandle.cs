@@ -101,7 +101,7 @@ public class GridHandle : MonoBehaviour
     
     public void UpdateVisual()
     {
-        Color _color = Color.black;
+        Color color = Color.black;
 
         if (isOver)
         {
@@ -109,36 +109,36 @@ public class GridHandle : MonoBehaviour
             {
                 if (editor.InterpolateMode)
                 {
-                    _color = overInterpolateColor;
+                    color = overInterpolateColor;
                 }
                 else
                 {
-                    _color = overActiveColor;    
+                    color = overActiveColor;    
                 }
                 
             }
             else
             {
-                _color = overInactiveColor;
+                color = overInactiveColor;
             }
         }
         else if (isActive)
         {
             if (editor.InterpolateMode)
             {
-                _color = interpolateColor;
+                color = interpolateColor;
             }
             else
             {
-                _color = activeColor;    
+                color = activeColor;    
             }
         }
         else
         {
-            _color = inactiveColor;
+            color = inactiveColor;
         }
         
-        spriteRenderer.color = _color;
+        spriteRenderer.color = color;
         spriteRenderer.material.SetFloat("_PlayHeadImpact", isActive ? activePlayHeadScale : inactivePlayHeadScale);
     }
 
