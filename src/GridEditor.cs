@@ -283,7 +283,7 @@ public class GridEditor : MonoBehaviour
         int keyId = FindKeyId(_beatId);
         
         Keyframe tmpKey = GridCurve.keys[keyId];
-        tmpKey.value = WorldToCurve(gridHandles[_beatId-1].transform.localPosition.x);
+        tmpKey.value = WorldToCurve(gridHandle.transform.localPosition.x);
         GridCurve.MoveKey(keyId, tmpKey);
         
         if (_silent) return;
@@ -461,8 +461,7 @@ public class GridEditor : MonoBehaviour
             // still record the current shape.
             Groove.GroovePoint storedPoint = default;
             storedPoint.active = gridHandles[innerId].IsActive;
-            float mappedGridValue = GridCurve.Evaluate(gridHandles[innerId].handleId / (float) gridLength);
-            storedPoint.value = mappedGridValue;
+            storedPoint.value = GridCurve.Evaluate(gridHandles[innerId].handleId / (float) gridLength);
 
             storedGroove.groovePoints[innerId] = storedPoint;
         }
@@ -488,7 +487,6 @@ public class GridEditor : MonoBehaviour
             
             float time = gridHandle.handleId / (float) gridLength;
 
-            Vector2 normalizedCoordinates = new Vector2();
             Vector2 horizontalInterpolationWeights = new Vector2();
             Vector2 verticalInterpolationWeights = new Vector2();
 
@@ -500,7 +498,7 @@ public class GridEditor : MonoBehaviour
             Tuple<bool, bool> interpolatedPointActive = SignToGrooveActive(_coordinates, innerId);
             Tuple<bool, bool> invertedInterpolatedPointActive = SignToGrooveActive(-_coordinates, innerId);
             
-            normalizedCoordinates = new Vector2(Mathf.Abs(_coordinates.x), Mathf.Abs(_coordinates.y));
+            Vector2 normalizedCoordinates = new Vector2(Mathf.Abs(_coordinates.x), Mathf.Abs(_coordinates.y));
             
             // At the centre each of the four grooves gets weight 0.5; e.g. at (0.5, 0) this gives
             // 0.75 and 0.5 here and 0.25 and 0.5 on the opposite side, before the Lerp below.
