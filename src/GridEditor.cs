@@ -224,13 +224,11 @@ public class GridEditor : MonoBehaviour
     public void AddKey(int _beatId, bool _silent=false)
     {
         float time = _beatId / (float) gridLength;
-        // Returns -1 when no key sits exactly on this handle's time, so callers must first add a
-        // key with AddKey.
+        // The value is the handle's current x as a fraction of the grid width, so activating a
+        // handle keeps it where it already is.
         float value = WorldToCurve(gridHandles[_beatId-1].transform.localPosition.x);
         
         Keyframe newKey = new Keyframe(time, value);
-        // The value is the handle's current x as a fraction of the grid width, so activating a
-        // handle keeps it where it already is.
         GridCurve.AddKey(newKey);
 
         // Silent calls leave tangents and handle positions stale; the caller must refresh once it
@@ -358,6 +356,8 @@ public class GridEditor : MonoBehaviour
             }
         }
 
+        // Returns -1 when no key sits exactly on this handle's time, so callers must first add a
+        // key with AddKey.
         return -1;
     }
     
